@@ -1,0 +1,59 @@
+using System.Windows.Forms;
+using Base;
+
+namespace Client
+{
+    public class ElemChatHistory : BaseElem
+    {
+        HtmlElement chatEndzone;
+
+        public ElemChatHistory(HtmlDocument doc, string id)
+            : base(doc, id)
+        {
+            this.chatEndzone = Doc.GetElementById("chatEndzone");
+        }
+
+
+        /// <summary>
+        /// Null or empty text adds nothing. Each message is a div of three spans (owner, bracketed
+        /// timestamp, text), inserted just before the end zone so the newest message is always
+        /// last.
+        /// </summary>
+        public void InsertChatMessage(string messageTimestamp, string messageOwner, string messageText)
+        {
+            if (messageText != null && messageText.Length > 0)
+            {
+                var chatMessage = Doc.CreateElement("div");
+                chatMessage.SetAttribute("className", "chatMessage");
+
+                var s0 = Doc.CreateElement("span");
+                s0.InnerText = messageOwner + " ";
+                chatMessage.AppendChild(s0);
+
+                var s1 = Doc.CreateElement("span");
+                s1.InnerText = "[" + messageTimestamp + "] ";
+                chatMessage.AppendChild(s1);
+
+                var s2 = Doc.CreateElement("span");
+                s2.InnerText = messageText;
+                chatMessage.AppendChild(s2);
+
+                chatEndzone.InsertAdjacentElement(HtmlElementInsertionOrientation.BeforeBegin, chatMessage);
+                // Passing false aligns the end zone with the bottom of the view, which keeps the
+                // newest message visible.
+                chatEndzone.ScrollIntoView(false);
+            }
+        }
+
+        public void ClearChatHistory()
+        {
+            dynamic domElement = elem.DomElement;
+            // Removes from the front until one child is left. Messages are always inserted before
+            // the end zone, so the child that remains is the end zone.
+            while (domElement.childElementCount > 1)
+            {
+                domElement.removeChild(domElement.children[0]);
+            }
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Net.Sockets;
+
+namespace Base
+{
+  public class StreamFactory
+  {
+    //setting to true forces an unencrypted connection
+    public static bool TestSettingEnforceUnsecureConnection = false;
+
+    public static StreamContext CreateContext(TcpClient tcpClient, params object[] objects)
+    {
+      GenericStream sgs = null;
+
+      var networkStream = tcpClient.GetStream();
+
+      if (TestSettingEnforceUnsecureConnection)
+      {
+        objects = null;
+      }
+
+
+      if (objects == null || objects.Length == 0 || objects[0] == null)
+      {
+        sgs = new UnsecureStream(networkStream);
+      }
+      else
+      {
+        string certName = objects[0] as string;
+        if (certName != null)//for clients only
+        {
+          sgs = new SecureClientStream(networkStream, certName);
+        }
+        else
+        {
+          var x509Cert = objects[0] as System.Security.Cryptography.X509Certificates.X509Certificate2;
+          if (x509Cert != null)//for servers only
+          {
+            sgs = new SecureServerStream(networkStream, x509Cert);
+          }
+        }
+      }
+
+      if (sgs != null)
+      {
+        return new StreamContext(sgs);
+      }
+
+      throw new InvalidOperationException("Can not create object from this parameters.");
+
+    }
+  }
+}

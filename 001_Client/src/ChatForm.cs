@@ -241,7 +241,7 @@ namespace Client
             }
             else if (elementId == this.buttonReport.Id)
             {
-                General.MailTransmitter.PrepareReportMail("logs@support.example", "Imposter.Logfile");
+                Base.General.MailTransmitter.PrepareReportMail("logs@support.example", "Imposter.Logfile");
             }
         }
 
@@ -488,7 +488,7 @@ namespace Client
         {
             ChatDownSpark down = default;
 
-            streamContext.Read(ref down);
+            streamContext.Read(out down);
 
             // Refreshed on every packet; names are HTML-encoded because they go into Html.
             ControlChanger.Change(this, c =>

@@ -51,7 +51,7 @@ namespace Client {
                     streamContext.Write(speedUpSpark);
                     number++;
                     SpeedDownSpark speedDownSpark = default;
-                    streamContext.Read(ref speedDownSpark);
+                    streamContext.Read(out speedDownSpark);
                     // Replies must come back in send order; any gap or reorder aborts the check as
                     // failed.
                     if (speedDownSpark.Number != receivedNumber) {

@@ -100,7 +100,7 @@ namespace Client {
                     IntentDownSpark intentDownSpark = default;
                     // The server speaks first; its intent message must be read before the login
                     // request is written, or the exchange falls out of step.
-                    streamContext.Read(ref intentDownSpark);
+                    streamContext.Read(out intentDownSpark);
                     LoginUpSpark loginUpSpark = new LoginUpSpark {
                         Intent = Input_Intent,
                         UserName = Input_UserName,
@@ -109,7 +109,7 @@ namespace Client {
                     };
                     streamContext.Write(loginUpSpark);
                     LoginDownSpark loginDownSpark = default;
-                    streamContext.Read(ref loginDownSpark);
+                    streamContext.Read(out loginDownSpark);
                     if(loginDownSpark.LoginState==(byte)LoginState.Logged_In) {
                         Output_UserId = loginDownSpark.UserId;
                         Output_ResultCode = LoginResultCode.Succeeded;

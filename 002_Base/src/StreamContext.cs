@@ -248,7 +248,7 @@ namespace Base
       }
       ReaderMemory.Position += byteCount;
 
-      return new string(inputCharSpan.Slice(0, i));
+      return inputCharSpan.Slice(0, i).ToString();
     }
 
 
@@ -288,7 +288,7 @@ namespace Base
         inputCharSpan[i++] = (char)(source[j++] | source[j++] << 8);
       }
 
-      return new string(inputCharSpan.Slice(0, i));
+      return inputCharSpan.Slice(0, i).ToString();
     }
 
     /// <summary>

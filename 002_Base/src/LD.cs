@@ -1,0 +1,150 @@
+namespace Base
+{
+  /// <summary>
+  /// The texts the program shows, English until SwitchLanguageToGerman is called.
+  /// PlayerMoves is a format with {0} for the player's name.
+  /// </summary>
+  public class LD
+  {
+    public static string ActiveUsers = "Active users";
+    public static string Bitrate = "Bitrate";
+    public static string ChargePhase = "Charge round.";
+    public static string ChargeWasLoggedIn = "Your charge was logged in.";
+    public static string CheckNetworkSpeed = "Checking the network speed ...";
+    public static string ClientVersionIsNotSupported = "This client version is not supported.";
+    public static string CloseApp = "Close app";
+    public static string ClosingForm = "Closing the window ...";
+    public static string ConnectingToServer = "Connecting to the server ...";
+    public static string DiscoverySucceeded = "The server was found.";
+    public static string EndLogin = "Login finished.";
+    public static string EndServerDiscovery = "Server search finished.";
+    public static string EndValidateInput = "Input check finished.";
+    public static string FailedToDiscoverServer = "The server could not be found.";
+    public static string Fine = "Fine";
+    public static string FirstWordPhase = "First word round.";
+    public static string ForbiddenAction = "Forbidden action:";
+    public static string GameHasNotStarted = "The game has not started yet.";
+    public static string HideOrShowPassword = "Hide or show the password";
+    public static string Imposter = "Imposter";
+    public static string InputValidationFailedDueToInternalError = "The input check failed due to an internal error.";
+    public static string InputValidationSucceeded = "The input is valid.";
+    public static string InternalError = "Internal error.";
+    public static string ItsNotAllowedToEnterCharge = "A charge is not allowed now.";
+    public static string ItsNotAllowedToEnterKeyword = "A keyword is not allowed now.";
+    public static string ItsNotYourMove = "It is not your move.";
+    public static string Keyword = "Keyword";
+    public static string KeywordWasLoggedIn = "Your keyword was logged in.";
+    public static string LoggingOut = "Logging out ...";
+    public static string Login = "Login";
+    public static string LoginNow = "Log in";
+    public static string LoginSuceeded = "Login succeeded.";
+    public static string LoginToServerViaSSL = "Log in to the server over an encrypted connection";
+    public static string LogoutNow = "Log out";
+    public static string MailReportInfo = "Please describe what happened. The log of the client follows.";
+    public static string MyChargeIs = "My charge is:";
+    public static string MyKeywordIs = "My keyword is:";
+    public static string OK = "OK:";
+    public static string Password = "Password";
+    public static string PasswordIsInvalid = "The password is invalid.";
+    public static string PlayerMoves = "{0} moves.";
+    public static string PleaseEnterUsernameAndPassword = "Please enter user name and password.";
+    public static string RevelationPhase = "Revelation.";
+    public static string Role = "Role";
+    public static string Score = "Score";
+    public static string SecondWordPhase = "Second word round.";
+    public static string Send = "Send";
+    public static string ServerIsBusy = "The server is busy.";
+    public static string ServerIsOffline = "The server is offline.";
+    public static string StartLogin = "Logging in ...";
+    public static string StartServerDiscovery = "Searching for the server ...";
+    public static string StartValidateInput = "Checking the input ...";
+    public static string Status = "Status";
+    public static string TechnialIssueOccurred = "A technical issue ended the game.";
+    public static string ThirdWordPhase = "Third word round.";
+    public static string ThisIsNotAValidCharge = "This is not a valid charge.";
+    public static string ThisIsNotAValidKeyword = "This is not a valid keyword.";
+    public static string User = "User";
+    public static string UserCredentialsAreWrong = "User name or password is wrong.";
+    public static string UserIsAlreadyLoggedIn = "This user is already logged in.";
+    public static string UserNameIsInvalid = "The user name is invalid.";
+    public static string Username = "User name";
+    public static string WaitForUserThread = "Waiting for the connection to end ...";
+    public static string YouAreNotTheImposter = "You are not the imposter.";
+    public static string YouAreTheImposter = "You are the imposter.";
+    public static string YouCannotChargeYourself = "You cannot charge yourself.";
+    public static string YouHaveNoKeywordYet = "none yet";
+    public static string YouHaveNoRoleYet = "none yet";
+
+    public static void SwitchLanguageToGerman()
+    {
+      ActiveUsers = "Aktive Benutzer";
+      Bitrate = "Bitrate";
+      ChargePhase = "Anklagerunde.";
+      ChargeWasLoggedIn = "Deine Anklage wurde eingeloggt.";
+      CheckNetworkSpeed = "Die Netzwerkgeschwindigkeit wird geprüft ...";
+      ClientVersionIsNotSupported = "Diese Client-Version wird nicht unterstützt.";
+      CloseApp = "App schließen";
+      ClosingForm = "Das Fenster wird geschlossen ...";
+      ConnectingToServer = "Verbindung zum Server wird aufgebaut ...";
+      DiscoverySucceeded = "Der Server wurde gefunden.";
+      EndLogin = "Anmeldung beendet.";
+      EndServerDiscovery = "Serversuche beendet.";
+      EndValidateInput = "Eingabeprüfung beendet.";
+      FailedToDiscoverServer = "Der Server wurde nicht gefunden.";
+      Fine = "Gut";
+      FirstWordPhase = "Erste Wortrunde.";
+      ForbiddenAction = "Unerlaubte Aktion:";
+      GameHasNotStarted = "Das Spiel hat noch nicht begonnen.";
+      HideOrShowPassword = "Passwort verbergen oder zeigen";
+      Imposter = "Hochstapler";
+      InputValidationFailedDueToInternalError = "Die Eingabeprüfung ist wegen eines internen Fehlers gescheitert.";
+      InputValidationSucceeded = "Die Eingabe ist gültig.";
+      InternalError = "Interner Fehler.";
+      ItsNotAllowedToEnterCharge = "Eine Anklage ist jetzt nicht erlaubt.";
+      ItsNotAllowedToEnterKeyword = "Ein Schlüsselwort ist jetzt nicht erlaubt.";
+      ItsNotYourMove = "Du bist nicht am Zug.";
+      Keyword = "Schlüsselwort";
+      KeywordWasLoggedIn = "Dein Schlüsselwort wurde eingeloggt.";
+      LoggingOut = "Abmeldung ...";
+      Login = "Anmeldung";
+      LoginNow = "Anmelden";
+      LoginSuceeded = "Anmeldung erfolgreich.";
+      LoginToServerViaSSL = "Über eine verschlüsselte Verbindung am Server anmelden";
+      LogoutNow = "Abmelden";
+      MailReportInfo = "Bitte beschreibe, was passiert ist. Es folgt das Protokoll des Clients.";
+      MyChargeIs = "Meine Anklage lautet:";
+      MyKeywordIs = "Mein Schlüsselwort lautet:";
+      OK = "OK:";
+      Password = "Passwort";
+      PasswordIsInvalid = "Das Passwort ist ungültig.";
+      PlayerMoves = "{0} ist am Zug.";
+      PleaseEnterUsernameAndPassword = "Bitte Benutzername und Passwort eingeben.";
+      RevelationPhase = "Auflösung.";
+      Role = "Rolle";
+      Score = "Punkte";
+      SecondWordPhase = "Zweite Wortrunde.";
+      Send = "Senden";
+      ServerIsBusy = "Der Server ist ausgelastet.";
+      ServerIsOffline = "Der Server ist offline.";
+      StartLogin = "Anmeldung läuft ...";
+      StartServerDiscovery = "Der Server wird gesucht ...";
+      StartValidateInput = "Die Eingabe wird geprüft ...";
+      Status = "Status";
+      TechnialIssueOccurred = "Ein technisches Problem hat das Spiel beendet.";
+      ThirdWordPhase = "Dritte Wortrunde.";
+      ThisIsNotAValidCharge = "Das ist keine gültige Anklage.";
+      ThisIsNotAValidKeyword = "Das ist kein gültiges Schlüsselwort.";
+      User = "Benutzer";
+      UserCredentialsAreWrong = "Benutzername oder Passwort ist falsch.";
+      UserIsAlreadyLoggedIn = "Dieser Benutzer ist bereits angemeldet.";
+      UserNameIsInvalid = "Der Benutzername ist ungültig.";
+      Username = "Benutzername";
+      WaitForUserThread = "Warten auf das Ende der Verbindung ...";
+      YouAreNotTheImposter = "Du bist nicht der Hochstapler.";
+      YouAreTheImposter = "Du bist der Hochstapler.";
+      YouCannotChargeYourself = "Du kannst dich nicht selbst anklagen.";
+      YouHaveNoKeywordYet = "noch keines";
+      YouHaveNoRoleYet = "noch keine";
+    }
+  }
+}

@@ -90,7 +90,7 @@ namespace Base
       StringBuilder builder = new StringBuilder();
       if(ActiveUserCount>0)
       {
-        builder.Append(string.Join(",&nbsp;", GameActiveUserNames));
+        builder.Append(string.Join(",\u00A0", GameActiveUserNames));
       }
       return builder.ToString();
     }

@@ -151,9 +151,12 @@ namespace Mono.WebKit
                     box.Text = text;
                 }
             }
-            else if (view is FlowLayoutPanel)
+            else if (view is FlowLayoutPanel panel)
             {
-                Place(view, element, width);
+                List<Element> children = element.Nodes.OfType<Element>().ToList();
+                bool row = children.Count > 0 && children.All(e => InlineTags.Contains(e.TagName) || e.StyleOf("display") == "inline-block");
+                panel.FlowDirection = row ? FlowDirection.LeftToRight : FlowDirection.TopDown;
+                Place(panel, element, width);
             }
             else
             {
@@ -179,10 +182,8 @@ namespace Mono.WebKit
             }
             if (height > 0 || element.HasAttribute("onclick") || !IsText(element))
             {
-                bool row = element.Nodes.OfType<Element>().All(e => InlineTags.Contains(e.TagName) || e.StyleOf("display") == "inline-block");
                 return new FlowLayoutPanel
                 {
-                    FlowDirection = row ? FlowDirection.LeftToRight : FlowDirection.TopDown,
                     WrapContents = false,
                     AutoSize = height == 0,
                     MinimumSize = new Size(element.StyleOf("width") != null ? width : 0, 0),

@@ -68,6 +68,10 @@ namespace Client
             WebBrowserZoomDisabler.DisableZoom();
             InitWebControls();
             LayoutManager.InitLayout(FileSystem.TempClientLayoutFile, this);
+            if (AppState.IsDeveloperMode)
+            {
+                TestEnvironmentCreator.SetupForm(this);
+            }
 
 
             // Created once and reused on every login attempt.

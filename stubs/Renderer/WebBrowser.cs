@@ -263,7 +263,15 @@ namespace Mono.WebKit
             Element target = call.Groups[2].Value == "this" ? owner : source;
             string argument = call.Groups[3].Value == "id" ? target.GetAttribute("id") : target.InnerText;
             object external = Host.ObjectForScripting;
-            external.GetType().GetMethod(call.Groups[1].Value, new[] { typeof(string) }).Invoke(external, new object[] { argument });
+            try
+            {
+                external.GetType().GetMethod(call.Groups[1].Value, new[] { typeof(string) }).Invoke(external, new object[] { argument });
+            }
+            catch (TargetInvocationException ex)
+            {
+                // What window.external throws is a script error to IE, which shows it in a dialog.
+                Alert?.Invoke(this, new AlertEventArgs { Type = DialogType.Alert, Title = "Script error", Text = ex.InnerException.Message });
+            }
         }
 
         public void Shutdown()

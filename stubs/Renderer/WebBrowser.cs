@@ -37,7 +37,7 @@ namespace Mono.WebKit
             return true;
         }
 
-        public bool Initialized => Host != null;
+        public bool Initialized => throw new NotSupportedException();
         public IDocument Document => Doc;
         public INavigation Navigation => this;
 

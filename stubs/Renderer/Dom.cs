@@ -55,7 +55,7 @@ namespace Mono.WebKit
             return element;
         }
 
-        internal static Element Find(Element element, Func<Element, bool> match)
+        private static Element Find(Element element, Func<Element, bool> match)
         {
             if (match(element))
             {

@@ -18,8 +18,7 @@ namespace Mono.WebKit
 {
     public class WebBrowser : IWebBrowser, INavigation
     {
-        private static readonly string[] InlineTags = { "SPAN", "BUTTON", "INPUT", "A", "B", "I", "LABEL" };
-        private static readonly string[] HiddenTags = { "HEAD", "SCRIPT", "STYLE", "TITLE", "META", "LINK" };
+        private static readonly string[] InlineTags = { "SPAN", "BUTTON", "INPUT" };
 
         private System.Windows.Forms.WebBrowser Host;
         private FlowLayoutPanel Page;
@@ -122,9 +121,7 @@ namespace Mono.WebKit
         /// </summary>
         private void Place(Control panel, Element element, int width)
         {
-            Control[] views = element.Nodes.OfType<Element>()
-                .Where(e => !HiddenTags.Contains(e.TagName) && e.StyleOf("display") != "none")
-                .Select(e => View(e, width)).ToArray();
+            Control[] views = element.Nodes.OfType<Element>().Select(e => View(e, width)).ToArray();
             if (!panel.Controls.Cast<Control>().SequenceEqual(views))
             {
                 panel.Controls.Clear();

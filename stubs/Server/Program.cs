@@ -101,7 +101,7 @@ namespace Server
             }
         }
 
-        public static Session Login(StreamContext context)
+        private static Session Login(StreamContext context)
         {
             context.Write(new IntentDownSpark());
             context.Read(out LoginUpSpark up);
@@ -139,7 +139,7 @@ namespace Server
             return session;
         }
 
-        public static bool CheckSpeed(StreamContext context)
+        private static bool CheckSpeed(StreamContext context)
         {
             SpeedUpSpark up;
             do
@@ -264,7 +264,7 @@ namespace Server
         /// <summary>
         /// The end result (0 server wins, 1 imposter wins, 2 word wins) and each player's payoff.
         /// </summary>
-        public static (byte EndResult, int[] Payoffs) Summarize(List<string> players, int imposter, List<string> charges)
+        private static (byte EndResult, int[] Payoffs) Summarize(List<string> players, int imposter, List<string> charges)
         {
             var payoffs = new int[players.Count];
             string mostCharged = charges.GroupBy(c => c).OrderByDescending(g => g.Count()).FirstOrDefault(g => g.Count() * 2 > charges.Count)?.Key;

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Windows.Forms;
 using Base;
 using Client;
@@ -12,6 +13,11 @@ namespace Tests
         public FormTests()
         {
             Environment.SetEnvironmentVariable("MONO_BROWSER_ENGINE", "webkit");
+            // libgdiplus opens and closes a display as it starts, and WinForms opens its own right after: Xvfb
+            // now and then drops a connection that follows a closed one at once, and WinForms cannot start then.
+            // Starting libgdiplus first, a moment before, keeps the two apart.
+            new Bitmap(1, 1).Dispose();
+            Thread.Sleep(200);
         }
 
         private static List<T> Views<T>(Control control) where T : Control

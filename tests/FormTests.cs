@@ -65,6 +65,25 @@ namespace Tests
         }
 
         [Fact]
+        public void PasswordSpy_ShowsAndHidesThePassword()
+        {
+            using (var form = new LoginForm())
+            {
+                form.Show();
+                PumpUntil(() => Views<Button>(form).Any(b => b.Text == "\u25C9"));
+                TextBox password = Views<TextBox>(form)[1];
+                password.Text = "1111";
+                Button spy = Views<Button>(form).Single(b => b.Text == "\u25C9");
+                spy.PerformClick();
+                PumpUntil(() => password.PasswordChar == '\0');
+                Assert.Equal('\0', password.PasswordChar);
+                spy.PerformClick();
+                PumpUntil(() => password.PasswordChar == '*');
+                Assert.Equal(('*', "1111"), (password.PasswordChar, form.GetPassword()));
+            }
+        }
+
+        [Fact]
         public void DeveloperMode_FillsTheLoginFormWithTheTestUser()
         {
             AppState.IsDeveloperMode = true;

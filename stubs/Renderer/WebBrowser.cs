@@ -4,7 +4,8 @@
 // with WinForms controls in page order: text as labels, inputs as text boxes, an editable element as a
 // multi-line box, buttons as buttons. It runs no script and no style sheet; it knows three things of the page's
 // script: an onclick that calls window.external.Name(this.id) or Name(...innerText), optionally guarded by a
-// className.indexOf('x') test, and the three General_ functions that GeneralJs invokes (Dom.cs).
+// className.indexOf('x') test, or General_SwitchPasswordVisibility('id'), and the three General_ functions that
+// GeneralJs invokes (Dom.cs).
 using System.Drawing;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -241,7 +242,7 @@ namespace Mono.WebKit
         /// <summary>
         /// Runs the onclick of the element or of its nearest ancestor that has one, as IE would, when it calls
         /// window.external.Name with the id or the text of that element (this) or of the clicked one
-        /// (event.srcElement).
+        /// (event.srcElement), or switches the named field between password and text as the page's password spy.
         /// </summary>
         private void Click(Element source)
         {
@@ -251,6 +252,13 @@ namespace Mono.WebKit
                 owner = owner.ParentElement;
             }
             string onclick = owner?.GetAttribute("onclick") ?? "";
+            Match spy = Regex.Match(onclick, @"^General_SwitchPasswordVisibility\('([\w-]+)'\)$");
+            if (spy.Success)
+            {
+                var field = (Element)Doc.GetElementById(spy.Groups[1].Value);
+                field.SetAttribute("type", field.GetAttribute("type") == "password" ? "text" : "password");
+                return;
+            }
             Match call = Regex.Match(onclick, @"window\.external\.(\w+)\((this|event\.srcElement)\.(id|innerText)\)");
             Match guard = Regex.Match(onclick, @"event\.srcElement\.className\.indexOf\('([\w-]+)'\)");
             if (!call.Success || (guard.Success && !source.HasClass(guard.Groups[1].Value)))

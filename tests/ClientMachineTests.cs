@@ -1,7 +1,9 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using Base;
 using Client;
+using Microsoft.Win32;
 
 namespace Tests
 {
@@ -77,6 +79,7 @@ namespace Tests
             cred.OnProgressChanged = progress.Add;
             cred.TryCheck();
             Assert.Equal(expected, cred.Output_ResultCode);
+            Assert.Equal(expected == CredResultCode.Succeeded, cred.Output_Succeeded);
             Assert.Equal(new[] { CredProgressCode.Start, CredProgressCode.End }, progress.ToArray());
         }
 
@@ -96,6 +99,17 @@ namespace Tests
             discovery.TryDiscover();
             Assert.Equal(DiscoveryResultCode.Succeeded, discovery.Output_ResultCode);
             Assert.Equal("127.0.0.1", discovery.Output_TargetIP);
+        }
+
+        [Fact]
+        public void RegisterLatestVersion_WritesTheEmulationModeWhereThis64BitProcessReadsIt()
+        {
+            const string path = @"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
+            string app = Process.GetCurrentProcess().ProcessName + ".exe";
+            Registry.CurrentUser.OpenSubKey(path, true)?.DeleteValue(app, false);
+            WebBrowserRegistrator.RegisterLatestVersion();
+            Assert.True(Environment.Is64BitProcess);
+            Assert.Equal(7000, Registry.GetValue(@"HKEY_CURRENT_USER\" + path, app, null));
         }
     }
 }

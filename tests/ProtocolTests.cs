@@ -99,6 +99,27 @@ namespace Tests
         }
 
         [Fact]
+        public void ChatText_ReadsBackWhole_OrCutToItsBlock()
+        {
+            var (server, client) = Loopback.Plain();
+            using (server)
+            using (client)
+            {
+                Func<string, ChatUpSpark> up = text => new ChatUpSpark { ChatMessage_Text = text, ClientWord_KeyWord = "", ClientCharge_UserName = "" };
+                // 一 (U+4E00) and Ā (U+0100) have a low byte of 0; a shorter text follows a longer one in the same buffer.
+                foreach (string text in new[] { "一二三 Ābc", "a" })
+                {
+                    RoundTrip(client, server, up(text), (c, s) => c.Write(s), c => { c.Read(out ChatUpSpark s); return s; });
+                }
+                // 200 characters do not fit the 256-byte block: the first 128 arrive, and the next message is read in step.
+                client.Write(up(new string('x', 200)));
+                server.Read(out ChatUpSpark cut);
+                Assert.Equal(new string('x', 128), cut.ChatMessage_Text);
+                RoundTrip(client, server, up("Guten Tag"), (c, s) => c.Write(s), c => { c.Read(out ChatUpSpark s); return s; });
+            }
+        }
+
+        [Fact]
         public void WrongHeader_IsRefused()
         {
             var (server, client) = Loopback.Plain();

@@ -39,8 +39,7 @@ namespace Client {
             OnProgressChanged?.Invoke(Output_ProgressCode);
         }
         /// <summary>
-        /// Output_Succeeded is cleared here but never set to true; callers check Output_ResultCode
-        /// for success.
+        /// Output_Succeeded is cleared here and set to true only when both checks pass.
         /// </summary>
         public void TryCheck() {
             Output_Succeeded = false;
@@ -69,6 +68,7 @@ namespace Client {
                 return;
             }
             Output_ResultCode = CredResultCode.Succeeded;
+            Output_Succeeded = true;
         }
         public static CredMachine Instance = new CredMachine();
     }

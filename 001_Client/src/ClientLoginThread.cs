@@ -38,12 +38,11 @@ namespace Client {
                 UpdateStatus(MapDiscoveryResultCode(Discovery.Output_ResultCode));
                 Logger.Log($"Discovery.Output_Succeeded: {Discovery.Output_Succeeded}");
                 Logger.Log($"Discovery.Output_TargetIP: {Discovery.Output_TargetIP}");
-                // Login runs only when discovery produced an address; otherwise Login keeps its
-                // earlier state.
+                // Reset drops the previous user id, result code and handler before the new
+                // attempt.
+                Login.Reset();
+                // Login runs only when discovery produced an address.
                 if (Discovery.Output_Succeeded) {
-                    // Reset drops the previous user id, result code and handler before the new
-                    // attempt.
-                    Login.Reset();
                     Login.Input_TargetIP = Discovery.Output_TargetIP;
                     Login.Input_TargetPort = BaseDataBase.BasePort;
                     Login.Input_Intent = (byte)Intent.Play_The_Game;
@@ -57,8 +56,8 @@ namespace Client {
                     UpdateStatus(MapLoginResultCode(Login.Output_ResultCode));
                 }
                 Logger.Log($"Login.Output_LoginSucceeded: {Login.Output_LoginSucceeded}");
-                // Without a discovered address this reads Login's state from before, which after
-                // Reset or at start is InternalError.
+                // Without a discovered address this reads Login's state after Reset, which is
+                // InternalError.
                 if (Login.Output_LoginSucceeded) {
                     ClientDataBase.Instance.UserName = UserName;
                     ClientDataBase.Instance.UserId = UserId;

@@ -65,7 +65,7 @@ namespace Client {
             string targetIP = "";
             //First check if the program is running in the same network as the server.
             //In this case, using the LAN IP is the best approach, because the DDNSHostname IP might use hairpin routing towards the server, slowing down the application to nearly unusable levels.
-            Ping ping = new Ping();
+            using Ping ping = new Ping();
             byte[] buffer = new byte[32];
             // A time-to-live of 1 keeps the ping from crossing a router, so only a server on this
             // same local segment answers.

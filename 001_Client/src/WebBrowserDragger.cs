@@ -40,9 +40,9 @@ namespace Client
                     Rectangle screen = Screen.PrimaryScreen.WorkingArea;
                     int maxLeft = screen.Right - form.Width;
                     int maxTop = screen.Bottom - form.Height;
-                    if (left < 0) left = 0;
+                    if (left < screen.Left) left = screen.Left;
                     if (left > maxLeft) left = maxLeft;
-                    if (top < 0) top = 0;
+                    if (top < screen.Top) top = screen.Top;
                     if (top > maxTop) top = maxTop;
 
                     form.Location = new Point(left, top);

@@ -109,9 +109,9 @@ public class WebBrowserRegistrator
 
     private static string GetEmulationRegistrySubPath()
     {
-        // On a 64-bit OS the Wow6432Node path is always chosen, whatever the bitness of this
-        // process.
-        if (Environment.Is64BitOperatingSystem)
+        // The Wow6432Node path is chosen only for a 32-bit process on a 64-bit OS, which reads
+        // its settings there.
+        if (Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess)
         {
             return @"\Software\Wow6432Node\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
         }

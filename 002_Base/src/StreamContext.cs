@@ -259,7 +259,7 @@ namespace Base
 
       int j = 0;
       int i = 0;
-      for (; i < value.Length; ++i)
+      for (; i < value.Length && j < byteCount; ++i)
       {
         destination[j++] = (byte)(value[i] & 255);
         destination[j++] = (byte)(value[i] >> 8);
@@ -267,6 +267,7 @@ namespace Base
       if (j < byteCount)
       {
         destination[j] = 0;
+        destination[j + 1] = 0;
       }
     }
 
@@ -280,7 +281,7 @@ namespace Base
       int j = 0;
       while (j < byteCount)
       {
-        if (source[j] == 0)
+        if (source[j] == 0 && source[j + 1] == 0)
         {
           break;
         }

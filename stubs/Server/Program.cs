@@ -1,4 +1,4 @@
-// A plain stand-in for the game server, on 002_Base's own server side of the protocol. It listens on 127.0.0.1 at
+// A plain stand-in for the game server, on Base's own server side of the protocol. It listens on 127.0.0.1 at
 // the BasePort of the client's App.config and serves each connection on a thread of its own:
 //   login:  IntentDownSpark, LoginUpSpark, LoginDownSpark (the users file holds one "name password" a line);
 //   speed:  each SpeedUpSpark is answered with a SpeedDownSpark of the same Number and SparkSize until IsFinal;

@@ -39,7 +39,7 @@ namespace Base
     /// </summary>
     public static string SourceHtmlDir
     {
-      get { return Path.GetFullPath(Path.Combine(SourceFile(), "..", "..", "..", "001_Client", "html")); }
+      get { return Path.GetFullPath(Path.Combine(SourceFile(), "..", "..", "..", "Client", "html")); }
     }
 
     private static string SourceFile([CallerFilePath] string path = "")

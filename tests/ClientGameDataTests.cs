@@ -37,8 +37,8 @@ namespace Tests
         public void TechnicalIssue_ReplacesTheGuide()
         {
             ClientGameData game = Game();
-            game.TechnialIssueOccurred = true;
-            Assert.Equal(LD.TechnialIssueOccurred, game.GetGuideText());
+            game.TechnicalIssueOccurred = true;
+            Assert.Equal(LD.TechnicalIssueOccurred, game.GetGuideText());
         }
 
         [Theory]

@@ -3,9 +3,9 @@ namespace Base
   public class AppState
   {
 #if DEBUG
-    public static readonly bool IsDebugModue = true;
+    public static readonly bool IsDebugMode = true;
 #else
-    public static readonly bool IsDebugModue = false;
+    public static readonly bool IsDebugMode = false;
 #endif
     public static bool IsDeveloperMode;
   }

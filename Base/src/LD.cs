@@ -37,7 +37,7 @@ namespace Base
     public static string LoggingOut = "Logging out ...";
     public static string Login = "Login";
     public static string LoginNow = "Log in";
-    public static string LoginSuceeded = "Login succeeded.";
+    public static string LoginSucceeded = "Login succeeded.";
     public static string LoginToServerViaSSL = "Log in to the server over an encrypted connection";
     public static string LogoutNow = "Log out";
     public static string MailReportInfo = "Please describe what happened. The log of the client follows.";
@@ -59,7 +59,7 @@ namespace Base
     public static string StartServerDiscovery = "Searching for the server ...";
     public static string StartValidateInput = "Checking the input ...";
     public static string Status = "Status";
-    public static string TechnialIssueOccurred = "A technical issue ended the game.";
+    public static string TechnicalIssueOccurred = "A technical issue ended the game.";
     public static string ThirdWordPhase = "Third word round.";
     public static string ThisIsNotAValidCharge = "This is not a valid charge.";
     public static string ThisIsNotAValidKeyword = "This is not a valid keyword.";
@@ -108,7 +108,7 @@ namespace Base
       LoggingOut = "Abmeldung ...";
       Login = "Anmeldung";
       LoginNow = "Anmelden";
-      LoginSuceeded = "Anmeldung erfolgreich.";
+      LoginSucceeded = "Anmeldung erfolgreich.";
       LoginToServerViaSSL = "Über eine verschlüsselte Verbindung am Server anmelden";
       LogoutNow = "Abmelden";
       MailReportInfo = "Bitte beschreibe, was passiert ist. Es folgt das Protokoll des Clients.";
@@ -130,7 +130,7 @@ namespace Base
       StartServerDiscovery = "Der Server wird gesucht ...";
       StartValidateInput = "Die Eingabe wird geprüft ...";
       Status = "Status";
-      TechnialIssueOccurred = "Ein technisches Problem hat das Spiel beendet.";
+      TechnicalIssueOccurred = "Ein technisches Problem hat das Spiel beendet.";
       ThirdWordPhase = "Dritte Wortrunde.";
       ThisIsNotAValidCharge = "Das ist keine gültige Anklage.";
       ThisIsNotAValidKeyword = "Das ist kein gültiges Schlüsselwort.";

@@ -11,7 +11,7 @@ namespace Base
 
     public static StreamContext CreateContext(TcpClient tcpClient, params object[] objects)
     {
-      GenericStream sgs = null;
+      GenericStream genericStream = null;
 
       var networkStream = tcpClient.GetStream();
 
@@ -23,28 +23,28 @@ namespace Base
 
       if (objects == null || objects.Length == 0 || objects[0] == null)
       {
-        sgs = new UnsecureStream(networkStream);
+        genericStream = new UnsecureStream(networkStream);
       }
       else
       {
         string certName = objects[0] as string;
         if (certName != null)//for clients only
         {
-          sgs = new SecureClientStream(networkStream, certName);
+          genericStream = new SecureClientStream(networkStream, certName);
         }
         else
         {
           var x509Cert = objects[0] as System.Security.Cryptography.X509Certificates.X509Certificate2;
           if (x509Cert != null)//for servers only
           {
-            sgs = new SecureServerStream(networkStream, x509Cert);
+            genericStream = new SecureServerStream(networkStream, x509Cert);
           }
         }
       }
 
-      if (sgs != null)
+      if (genericStream != null)
       {
-        return new StreamContext(sgs);
+        return new StreamContext(genericStream);
       }
 
       throw new InvalidOperationException("Can not create object from this parameters.");

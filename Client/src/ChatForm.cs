@@ -270,9 +270,9 @@ namespace Client
             }
             else if ((e.KeyValue == (int)Keys.V) && e.Control)
             {
-                if (this.chatInput.IsActiveElement && StableClipboard.TryGetText(out string clipboardtext))
+                if (this.chatInput.IsActiveElement && StableClipboard.TryGetText(out string clipboardText))
                 {
-                    this.chatInput.OverwriteSelectedText(clipboardtext);
+                    this.chatInput.OverwriteSelectedText(clipboardText);
                 }
             }
             else if ((e.KeyValue == (int)Keys.Enter) && e.Control)
@@ -294,119 +294,119 @@ namespace Client
             lock (SyncObject)
             {
                 // Null, empty or whitespace-only input is ignored and left in the box.
-                string t = chatInput.Text?.Trim();
+                string text = chatInput.Text?.Trim();
 
-                if (t != null && t.Length > 0)
+                if (text != null && text.Length > 0)
                 {
                     // Lines starting with '>' are local commands; an unrecognised one is neither
                     // sent nor cleared.
-                    if (t.StartsWith(">"))
+                    if (text.StartsWith(">"))
                     {
-                        if (t == ">StartGame")
+                        if (text == ">StartGame")
                         {
                             ClientAction = (byte)SparkClientAction.ClientGameStart;
                             chatInput.Clear();
                         }
-                        else if (t == ">StartMatch")
+                        else if (text == ">StartMatch")
                         {
 
                             ClientAction = (byte)SparkClientAction.ClientMatchStart;
                             chatInput.Clear();
                         }
-                        else if (t == ">Clear")
+                        else if (text == ">Clear")
                         {
                             this.chatHistory.ClearChatHistory();
                             chatInput.Clear();
                         }
                     }
-                    else if (t.Contains(LD.MyKeywordIs))
+                    else if (text.Contains(LD.MyKeywordIs))
                     {
-                        string s = "";
+                        string status = "";
 
                         if (!this.ClientGameData.IsMovingPlayer(ClientDataBase.Instance.UserName))
                         {
-                            s = $"{LD.ForbiddenAction} {LD.ItsNotYourMove}";
+                            status = $"{LD.ForbiddenAction} {LD.ItsNotYourMove}";
                         }
                         else if (!this.ClientGameData.IsWordPhase())
                         {
-                            s = $"{LD.ForbiddenAction} {LD.ItsNotAllowedToEnterKeyword}";
+                            status = $"{LD.ForbiddenAction} {LD.ItsNotAllowedToEnterKeyword}";
                         }
-                        else if (t.StartsWith(LD.MyKeywordIs))
+                        else if (text.StartsWith(LD.MyKeywordIs))
                         {
                             // Strips the phrase and the spaces after it, e.g. MyKeywordIs followed
                             // by "  apple" becomes "apple".
-                            t = t.Substring(LD.MyKeywordIs.Length).Trim();
+                            text = text.Substring(LD.MyKeywordIs.Length).Trim();
 
                             // Checked against local game state only; the server receives the word
                             // on the next Write.
-                            if (this.ClientGameData.IsValidKeyWord(t))
+                            if (this.ClientGameData.IsValidKeyWord(text))
                             {
-                                this.ClientWordData.KeyWord = t;
+                                this.ClientWordData.KeyWord = text;
                                 ClientAction = (byte)SparkClientAction.ClientWord;
-                                s = $"{LD.OK} {LD.KeywordWasLoggedIn}";
+                                status = $"{LD.OK} {LD.KeywordWasLoggedIn}";
                                 chatInput.Clear();
                             }
                             else
                             {
-                                s = $"{LD.ForbiddenAction} {LD.ThisIsNotAValidKeyword}";
+                                status = $"{LD.ForbiddenAction} {LD.ThisIsNotAValidKeyword}";
                             }
                         }
                         else
                         {
-                            s = $"{LD.ForbiddenAction} {LD.ThisIsNotAValidKeyword}";
+                            status = $"{LD.ForbiddenAction} {LD.ThisIsNotAValidKeyword}";
                         }
 
-                        this.labelStatus.Text = s;
+                        this.labelStatus.Text = status;
                     }
-                    else if (t.Contains(LD.MyChargeIs))
+                    else if (text.Contains(LD.MyChargeIs))
                     {
-                        string s = "";
+                        string status = "";
 
                         if (!this.ClientGameData.IsMovingPlayer(ClientDataBase.Instance.UserName))
                         {
-                            s = $"{LD.ForbiddenAction} {LD.ItsNotYourMove}";
+                            status = $"{LD.ForbiddenAction} {LD.ItsNotYourMove}";
                         }
                         else if (!this.ClientGameData.IsChargePhase())
                         {
-                            s = $"{LD.ForbiddenAction} {LD.ItsNotAllowedToEnterCharge}";
+                            status = $"{LD.ForbiddenAction} {LD.ItsNotAllowedToEnterCharge}";
                         }
-                        else if (t.StartsWith(LD.MyChargeIs))
+                        else if (text.StartsWith(LD.MyChargeIs))
                         {
                             // Same stripping as the keyword path; the remainder is looked up as a
                             // player name.
-                            t = t.Substring(LD.MyChargeIs.Length).Trim();
+                            text = text.Substring(LD.MyChargeIs.Length).Trim();
 
-                            if (this.ClientGameData.IsGamePlayer(t))
+                            if (this.ClientGameData.IsGamePlayer(text))
                             {
                                 // String equality is ordinal and case-sensitive.
-                                if (t == ClientDataBase.Instance.UserName)
+                                if (text == ClientDataBase.Instance.UserName)
                                 {
-                                    s = $"{LD.ForbiddenAction} {LD.YouCannotChargeYourself}";
+                                    status = $"{LD.ForbiddenAction} {LD.YouCannotChargeYourself}";
                                 }
                                 else
                                 {
-                                    this.ClientChargeData.UserName = t;
+                                    this.ClientChargeData.UserName = text;
                                     ClientAction = (byte)SparkClientAction.ClientCharge;
-                                    s = $"{LD.ChargeWasLoggedIn}";
+                                    status = $"{LD.ChargeWasLoggedIn}";
                                     chatInput.Clear();
                                 }
                             }
                             else
                             {
-                                s = $"{LD.ForbiddenAction} {LD.ThisIsNotAValidCharge}";
+                                status = $"{LD.ForbiddenAction} {LD.ThisIsNotAValidCharge}";
                             }
                         }
                         else
                         {
-                            s = $"{LD.ForbiddenAction} {LD.ThisIsNotAValidCharge}";
+                            status = $"{LD.ForbiddenAction} {LD.ThisIsNotAValidCharge}";
                         }
 
-                        this.labelStatus.Text = s;
+                        this.labelStatus.Text = status;
                     }
                     else
                     {
                         // Plain chat; Write sends it and empties the slot.
-                        this.ChatMessageTextToSend = t;
+                        this.ChatMessageTextToSend = text;
                         chatInput.Clear();
                     }
                 }
@@ -546,7 +546,7 @@ namespace Client
             }
             else if (down.ServerAction == (byte)SparkServerAction.ServerGameSummary)
             {
-                this.ClientGameData.Endresult = down.GameSummary_EndResult;
+                this.ClientGameData.EndResult = down.GameSummary_EndResult;
                 this.ClientGameData.Payoff = down.GameSummary_Payoff;
                 // Clearing IsStarted makes UpdateMovingPlayer remove the turn marker by passing
                 // -1.
@@ -576,7 +576,7 @@ namespace Client
                 this.ClientGameData.Reset();
                 // Any positive code sets the flag, which makes UpdateBriefingSubmenu blank the
                 // role label; zero or negative leaves it false.
-                this.ClientGameData.TechnialIssueOccurred = down.TechnicalIssue_Code > 0;
+                this.ClientGameData.TechnicalIssueOccurred = down.TechnicalIssue_Code > 0;
 
                 ControlChanger.Change(this, c =>
                 {
@@ -662,7 +662,7 @@ namespace Client
         {
             ControlChanger.Change(this, c =>
             {
-                if (!ClientGameData.TechnialIssueOccurred)
+                if (!ClientGameData.TechnicalIssueOccurred)
                 {
                     string role = this.ClientGameData.IsImposter ? LD.YouAreTheImposter : LD.YouAreNotTheImposter;
                     string keyword = this.ClientGameData.IsImposter ? LD.Imposter : this.ClientGameData.SearchWord;

@@ -13,9 +13,9 @@ namespace Client {
         public byte IsThisClientTheImposter;
         public string SearchWord;
         public List<string> MaxPlayerNames = new List<string>();
-        public byte Endresult;
+        public byte EndResult;
         public int Payoff;
-        public bool TechnialIssueOccurred;
+        public bool TechnicalIssueOccurred;
         public bool IsImposter { get { return IsThisClientTheImposter == 1; } }
         public ClientGameData() {
             Reset();
@@ -29,9 +29,9 @@ namespace Client {
             SearchWord = "";
             PlayerKeyWords.Clear();
             MaxPlayerNames.Clear();
-            Endresult = 0;
+            EndResult = 0;
             Payoff = 0;
-            TechnialIssueOccurred = false;
+            TechnicalIssueOccurred = false;
         }
         /// <summary>
         /// Three rows, one per word phase, each with one empty slot per player; PlayerCount must be
@@ -49,8 +49,8 @@ namespace Client {
         }
         public string GetGuideText() {
             StringBuilder text = new StringBuilder();
-            if (TechnialIssueOccurred) {
-                text.Append(LD.TechnialIssueOccurred);
+            if (TechnicalIssueOccurred) {
+                text.Append(LD.TechnicalIssueOccurred);
             } else {
                 int phaseIndex = GetPhaseIndex();
                 text.Append(GetPhaseText(phaseIndex));

@@ -107,7 +107,7 @@ namespace Client {
             } else if (resultCode == LoginResultCode.ClientVersionIsNotSupported) {
                 return LD.ClientVersionIsNotSupported;
             } else if (resultCode == LoginResultCode.Succeeded) {
-                return LD.LoginSuceeded;
+                return LD.LoginSucceeded;
             } else if (resultCode == LoginResultCode.InternalError) {
                 return LD.InternalError;
             }

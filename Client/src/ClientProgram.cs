@@ -17,7 +17,7 @@ namespace Client {
                 Logger.Log($"ClientProgram started at {DateFormatter.TicksToDateString(DateTime.Now.Ticks)}.");
                 Logger.Log($"ContinuousProcessNumber: {FileSystem.ContinuousProcessNumber}");
                 Logger.Log($"Version: {ClientVersionInfo.Version}");
-                Logger.Log($"IsDebugModue: {AppState.IsDebugModue}");
+                Logger.Log($"IsDebugMode: {AppState.IsDebugMode}");
                 string cliParameterValue = "";
 
                 CLI.Read(args, "DeveloperMode", out cliParameterValue, "false");
@@ -38,7 +38,7 @@ namespace Client {
                 GenericStream.GeneralReadTimeout = GenericStream.GeneralWriteTimeout = int.Parse(cliParameterValue);
                 Logger.Log($"NetworkTimeout: {GenericStream.GeneralReadTimeout}");
                 LD.SwitchLanguageToGerman();
-                if (AppState.IsDebugModue) {
+                if (AppState.IsDebugMode) {
                     // Debug builds force an unsecured connection.
                     StreamFactory.TestSettingEnforceUnsecureConnection = true; // for tests
                 }

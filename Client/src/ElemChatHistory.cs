@@ -26,17 +26,17 @@ namespace Client
                 var chatMessage = Doc.CreateElement("div");
                 chatMessage.SetAttribute("className", "chatMessage");
 
-                var s0 = Doc.CreateElement("span");
-                s0.InnerText = messageOwner + " ";
-                chatMessage.AppendChild(s0);
+                var owner = Doc.CreateElement("span");
+                owner.InnerText = messageOwner + " ";
+                chatMessage.AppendChild(owner);
 
-                var s1 = Doc.CreateElement("span");
-                s1.InnerText = "[" + messageTimestamp + "] ";
-                chatMessage.AppendChild(s1);
+                var timestamp = Doc.CreateElement("span");
+                timestamp.InnerText = "[" + messageTimestamp + "] ";
+                chatMessage.AppendChild(timestamp);
 
-                var s2 = Doc.CreateElement("span");
-                s2.InnerText = messageText;
-                chatMessage.AppendChild(s2);
+                var text = Doc.CreateElement("span");
+                text.InnerText = messageText;
+                chatMessage.AppendChild(text);
 
                 chatEndzone.InsertAdjacentElement(HtmlElementInsertionOrientation.BeforeBegin, chatMessage);
                 // Passing false aligns the end zone with the bottom of the view, which keeps the

@@ -84,9 +84,9 @@ namespace Client
             name.InnerText = playerName != null ? playerName : "";
             playerSlot.AppendChild(name);
 
-            var s2 = Doc.CreateElement("span");
-            s2.InnerText = score;
-            playerSlot.AppendChild(s2);
+            var scoreText = Doc.CreateElement("span");
+            scoreText.InnerText = score;
+            playerSlot.AppendChild(scoreText);
 
             this.elem.AppendChild(playerSlot);
         }

@@ -179,7 +179,7 @@ namespace Client
 
             // Six slots are laid out before any game; UpdatePlayerSlots fills them when the server
             // starts one.
-            this.playerList.InitPlayerSlots(6);
+            this.playerList.InitPlayerSlots(ChatDownSpark.GameMaxPlayerCount);
 
             this.labelRole.Html = $"{LD.Role}:&nbsp;{LD.YouHaveNoRoleYet}<br><br>{LD.Keyword}: {LD.YouHaveNoKeywordYet}";
             this.labelScore.Html = $"{LD.Score}:&nbsp;{ClientDataBase.Instance.Score}";
@@ -387,7 +387,7 @@ namespace Client
                                 {
                                     this.ClientChargeData.UserName = text;
                                     ClientAction = (byte)SparkClientAction.ClientCharge;
-                                    status = $"{LD.ChargeWasLoggedIn}";
+                                    status = LD.ChargeWasLoggedIn;
                                     chatInput.Clear();
                                 }
                             }
@@ -486,9 +486,7 @@ namespace Client
 
         private void Read(StreamContext streamContext)
         {
-            ChatDownSpark down = default;
-
-            streamContext.Read(out down);
+            streamContext.Read(out ChatDownSpark down);
 
             // Refreshed on every packet; names are HTML-encoded because they go into Html.
             ControlChanger.Change(this, c =>

@@ -34,14 +34,14 @@ namespace Client {
                     }
                     SpeedUpSpark speedUpSpark = new SpeedUpSpark();
                     speedUpSpark.Number = number;
-                    speedUpSpark.SparkSize = 1024;
+                    speedUpSpark.SparkSize = StreamContext.BufferSize;
                     if (!SpeedCheckKeepAlive) {
                         speedUpSpark.IsFinal = 1;
                         speedUpSpark.DeltaTicks = deltaTicks;
                         DetectedSparkRate = NetworkMetricCalculator.GetSparkRate(deltaTicks, speedUpSpark.Number);
                         // Passes only above 10 messages per rate unit as computed by GetSparkRate.
                         speedUpSpark.CheckPassed = (byte)(DetectedSparkRate > 10 ? 1 : 0);
-                        SpeedCheckPassed = (speedUpSpark.CheckPassed == 1 ? true : false);
+                        SpeedCheckPassed = speedUpSpark.CheckPassed == 1;
                         // A passed check keeps the stream open for the game; a failed one lets the
                         // finally block close it.
                         streamContext.PreventDisposal = SpeedCheckPassed;
@@ -50,8 +50,7 @@ namespace Client {
                     }
                     streamContext.Write(speedUpSpark);
                     number++;
-                    SpeedDownSpark speedDownSpark = default;
-                    streamContext.Read(out speedDownSpark);
+                    streamContext.Read(out SpeedDownSpark speedDownSpark);
                     // Replies must come back in send order; any gap or reorder aborts the check as
                     // failed.
                     if (speedDownSpark.Number != receivedNumber) {

@@ -29,7 +29,7 @@ namespace Client
         public void FillPlayerSlot(int slotIndex, string playerName, string score)
         {
             var player = this.elem.Children[slotIndex];
-            player.Children[1].InnerText = playerName != null ? playerName : "";
+            player.Children[1].InnerText = playerName ?? "";
             player.Children[2].InnerText = score;
         }
 
@@ -81,7 +81,7 @@ namespace Client
             var name = Doc.CreateElement("span");
             name.SetAttribute("id", $"idPlayerName{playerIndex}");
             name.SetAttribute("className", "playerName enabled_1");
-            name.InnerText = playerName != null ? playerName : "";
+            name.InnerText = playerName ?? "";
             playerSlot.AppendChild(name);
 
             var scoreText = Doc.CreateElement("span");

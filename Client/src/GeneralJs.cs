@@ -9,13 +9,13 @@ namespace Client
         {
             var result = Web.CallJavascript(element.Document, "General_GetSelectedTextFromElement", new string[] { element.Id });
             // A null or non-string result from the script becomes an empty string.
-            return result as string != null ? result as string : "";
+            return result as string ?? "";
         }
 
         public static void OverwriteSelectedTextOfElement(HtmlElement element, string text)
         {
             // Null becomes empty, so the script always receives a string.
-            text = text != null ? text : "";
+            text ??= "";
             Web.CallJavascript(element.Document, "General_OverwriteSelectedTextOfElement", new string[] { element.Id, text });
         }
 

@@ -259,46 +259,40 @@ namespace Client
         {
             if (thread == this.CredThread)
             {
-                if (this.CredThread is ClientCredThread t1)
+                if (this.CredThread.Succeeded)
                 {
-                    if (t1.Succeeded)
+                    // Username and password are read again from the fields here. They cannot
+                    // have changed, because the inputs are still disabled.
+                    this.LoginThread.Start(this.GetUserName(), this.GetPassword(), "server1");
+                    return;
+                }
+                else
+                {
+                    this.EnableInputControlsThreadsafe(true);
+                    if (this.CredThread.Machine.Output_ResultCode == CredResultCode.UserNameInvalid)
                     {
-                        // Username and password are read again from the fields here. They cannot
-                        // have changed, because the inputs are still disabled.
-                        this.LoginThread.Start(this.GetUserName(), this.GetPassword(), "server1");
-                        return;
+                        // Focus goes to the field the result code blames. Other failure codes
+                        // leave the focus as it is.
+                        this.FocusUserName();
                     }
-                    else
-                    {
-                        this.EnableInputControlsThreadsafe(true);
-                        if (t1.Machine.Output_ResultCode == CredResultCode.UserNameInvalid)
-                        {
-                            // Focus goes to the field the result code blames. Other failure codes
-                            // leave the focus as it is.
-                            this.FocusUserName();
-                        }
-                        else if (t1.Machine.Output_ResultCode == CredResultCode.PasswordInvalid)
-                        { 
-                            this.FocusPassword();
-                        }
-                        return;
+                    else if (this.CredThread.Machine.Output_ResultCode == CredResultCode.PasswordInvalid)
+                    { 
+                        this.FocusPassword();
                     }
+                    return;
                 }
             }
             else if (thread == this.LoginThread)
             {
-                if (this.LoginThread is ClientLoginThread t1)
+                if (this.LoginThread.Succeeded)
                 {
-                    if (t1.Succeeded)
-                    {
-                        this.SpeedThread.Start();
-                        return;
-                    }
-                    else
-                    {
-                        this.EnableInputControlsThreadsafe(true);
-                        return;
-                    }
+                    this.SpeedThread.Start();
+                    return;
+                }
+                else
+                {
+                    this.EnableInputControlsThreadsafe(true);
+                    return;
                 }
             }
             else if (thread == this.SpeedThread)

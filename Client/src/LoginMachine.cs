@@ -77,12 +77,12 @@ namespace Client {
                 client = new TcpClient(Input_TargetIP, Input_TargetPort);
             } catch (Exception ex) {
                 AnalyzeResult analyzeResult = ExceptionAnalyzer.Analyze(ex);
-                // Socket errors 10060 and 10061 both map to ServerIsDown; other connect failures
+                // A time-out and a refused connection both map to ServerIsDown; other connect failures
                 // keep InternalError.
-                if (analyzeResult.SocketErrorCode == 10060) {
+                if (analyzeResult.SocketErrorCode == (int)SocketError.TimedOut) {
                     Output_ResultCode = LoginResultCode.ServerIsDown;
                     Logger.Log($"Login ResultCode is {Enum.GetName(typeof(LoginResultCode), Output_ResultCode)}. SocketErrorCode is {analyzeResult.SocketErrorCode}.");
-                } else if (analyzeResult.SocketErrorCode == 10061) {
+                } else if (analyzeResult.SocketErrorCode == (int)SocketError.ConnectionRefused) {
                     Output_ResultCode = LoginResultCode.ServerIsDown;
                     Logger.Log($"Login ResultCode is {Enum.GetName(typeof(LoginResultCode), Output_ResultCode)}. SocketErrorCode is {analyzeResult.SocketErrorCode}.");
                 } else {
@@ -97,10 +97,9 @@ namespace Client {
                     Logger.Log($"StreamInfo: {streamContext.Info}");
                     Logger.Log($"Client.LocalEndPoint: {client.Client.LocalEndPoint} // The IP should be the local hostname. The port is randomly selected.");
                     Logger.Log($"Client.RemoteEndPoint: {client.Client.RemoteEndPoint} // IP and port should match the target data.");
-                    IntentDownSpark intentDownSpark = default;
                     // The server speaks first; its intent message must be read before the login
                     // request is written, or the exchange falls out of step.
-                    streamContext.Read(out intentDownSpark);
+                    streamContext.Read(out IntentDownSpark intentDownSpark);
                     LoginUpSpark loginUpSpark = new LoginUpSpark {
                         Intent = Input_Intent,
                         UserName = Input_UserName,
@@ -108,8 +107,7 @@ namespace Client {
                         ClientVersion = ClientVersionInfo.Version
                     };
                     streamContext.Write(loginUpSpark);
-                    LoginDownSpark loginDownSpark = default;
-                    streamContext.Read(out loginDownSpark);
+                    streamContext.Read(out LoginDownSpark loginDownSpark);
                     if(loginDownSpark.LoginState==(byte)LoginState.Logged_In) {
                         Output_UserId = loginDownSpark.UserId;
                         Output_ResultCode = LoginResultCode.Succeeded;
@@ -138,7 +136,7 @@ namespace Client {
                 } catch (Exception ex) {
                     AnalyzeResult analyzeResult = ExceptionAnalyzer.Analyze(ex);
                     // A timeout after connecting is reported as InternalError, not ServerIsDown.
-                    if (analyzeResult.SocketErrorCode == 10060) {
+                    if (analyzeResult.SocketErrorCode == (int)SocketError.TimedOut) {
                         Output_ResultCode = LoginResultCode.InternalError;
                         Logger.Log($"Login ResultCode is {Enum.GetName(typeof(LoginResultCode), Output_ResultCode)}.");
                     }

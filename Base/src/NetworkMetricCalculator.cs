@@ -7,7 +7,7 @@ namespace Base
     /// </summary>
     public static double GetSparkRate(double deltaTicks, int count)
     {
-      return count / (deltaTicks / 10000000.0);
+      return count / (deltaTicks / TimeSpan.TicksPerSecond);
     }
 
     /// <summary>
@@ -21,7 +21,7 @@ namespace Base
     public static string GetSummary(double deltaTicks, int count, int sparkSize)
     {
       double sparkRate = GetSparkRate(deltaTicks, count);
-      return $"{count} sparks of {sparkSize} bytes in {deltaTicks / 10000000.0:F2} s: {sparkRate:F1} sparks/s, {GetBitRate(sparkRate, sparkSize):F2} MBit/s";
+      return $"{count} sparks of {sparkSize} bytes in {deltaTicks / TimeSpan.TicksPerSecond:F2} s: {sparkRate:F1} sparks/s, {GetBitRate(sparkRate, sparkSize):F2} MBit/s";
     }
   }
 }

@@ -77,8 +77,8 @@ namespace Client {
                 client = new TcpClient(Input_TargetIP, Input_TargetPort);
             } catch (Exception ex) {
                 AnalyzeResult analyzeResult = ExceptionAnalyzer.Analyze(ex);
-                // A time-out and a refused connection both map to ServerIsDown; other connect failures
-                // keep InternalError.
+                // A time-out and a refused connection both map to ServerIsDown; other connect
+                // failures keep InternalError.
                 if (analyzeResult.SocketErrorCode == (int)SocketError.TimedOut) {
                     Output_ResultCode = LoginResultCode.ServerIsDown;
                     Logger.Log($"Login ResultCode is {Enum.GetName(typeof(LoginResultCode), Output_ResultCode)}. SocketErrorCode is {analyzeResult.SocketErrorCode}.");
